@@ -102,7 +102,7 @@ namespace Remoting.Client {
             // On désactive le bouclage.
             multicastSocket.MulticastLoopback = false;
             // On connecte la socket avec l'interface réseau.
-            multicastSocket.Connect(new IPEndPoint(IPAddress.Parse("224.0.0.1"), 4000));
+            multicastSocket.Connect(new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("REMOTING_MULTICAST_ADDRESS") ?? "224.0.0.1"), 4000));
 
             // On alloue le buffer de réponse.
             multicastBuffer = new Byte[1024];
