@@ -82,6 +82,22 @@ namespace Remoting.Tests {
         }
 
         [Fact]
+        public void SwitchedOffOrClearedLogsNeverReachTheDebugger() {
+            control.DebugLogs = false;
+            DebugLogs.Add("Jeu", "éteint");
+            control.DebugLogs = true;
+            DebugLogs.Add("Jeu", "effacé");
+            DebugLogs.Clear();
+            using (Socket debugger = Attach()) {
+                control.DebugLogs = false;
+                DebugLogs.Add("Jeu", "éteint");
+                control.DebugLogs = true;
+                DebugLogs.Add("Jeu", "allumé");
+                Assert.Equal("allumé", ((DebugLogsItem)Receive(debugger)).Text);
+            }
+        }
+
+        [Fact]
         public void ObjectSourceComesFromSearchObject() {
             DataBase.SearchObject = null;
             Assert.Null(control.GetObjectFromDataBase("Player"));

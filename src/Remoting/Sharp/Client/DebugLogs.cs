@@ -26,6 +26,9 @@ namespace Remoting.Client {
         static long* otherMemoryPointer;
 
         public static void Add(String section, String text) {
+            // Si le debugger a coupé les logs, on ne les envoie ni ne les spool.
+            if (!ClientControl.debugLogs) return;
+
             try {
                 using (MemoryStream memoryStream = new MemoryStream()) {
                     Interfaces.DebugLogsItem item = new Interfaces.DebugLogsItem(section, text);
@@ -61,6 +64,8 @@ namespace Remoting.Client {
             catch (Exception e) { Trace.TraceWarning(e.Message); }
         }
         public static void Clear() {
+            // On oublie les messages spoolés non encore envoyés.
+            itemQueue.Clear();
         }
 
         public static long* InstanceMemoryPointer { set { instanceMemoryPointer = value; } }
