@@ -26,7 +26,7 @@ namespace Remoting.Debugger {
             Hashtable hashtable = new Hashtable();
             hashtable["port"] = 25110;
             BinaryServerFormatterSinkProvider serverSinkProvider = new BinaryServerFormatterSinkProvider();
-            serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
+            serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
             ChannelServices.RegisterChannel(new TcpChannel(hashtable, new BinaryClientFormatterSinkProvider(), serverSinkProvider), false);
             RemotingServices.Marshal(new MemoryLogsService(), "MemoryLogs.rem");
 

@@ -46,7 +46,7 @@ namespace Remoting.Client {
                     hashtable["port"] = port;
                     BinaryClientFormatterSinkProvider clientSinkProvider = new BinaryClientFormatterSinkProvider();
                     BinaryServerFormatterSinkProvider serverSinkProvider = new BinaryServerFormatterSinkProvider();
-                    serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
+                    serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
 
                     // On tente de créer un channel avec le N° de port indiqué.
                     try { tcpChannel = new TcpChannel(hashtable, clientSinkProvider, serverSinkProvider); }
