@@ -69,7 +69,8 @@ namespace Remoting.Client {
                 RemotingConfiguration.RegisterWellKnownServiceType(typeof(ClientControl), "ClientControl.rem", WellKnownObjectMode.Singleton);
 
                 String path = Application.ExecutablePath;                                                  // On récupére le chemin d'accès et le nom de l'application.
-                String uri = "tcp://" + Dns.GetHostEntry(Dns.GetHostName()).AddressList.GetValue(0) + ":" + port + "/ClientControl.rem";    // On génére l'Url
+                IPAddress address = Array.Find(Dns.GetHostEntry(Dns.GetHostName()).AddressList, a => a.AddressFamily == AddressFamily.InterNetwork);  // La première adresse IPv4, celle qu'écoute le channel.
+                String uri = "tcp://" + address + ":" + port + "/ClientControl.rem";    // On génére l'Url
 
                 // On génére le paquet d'informations à propos de l'instance qui sera envoyé au serveur.
                 clientInfos = new Interfaces.ClientInfos(path, new Uri(uri));
