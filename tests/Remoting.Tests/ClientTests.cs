@@ -78,6 +78,11 @@ namespace Remoting.Tests {
                 DebugLogs.Add("Jeu", "seul");
                 Assert.Equal("seul", ((DebugLogsItem)Receive(debugger)).Text);
             }
+            // Le debugger s'est détaché ; il demande à nouveau la connexion et reçoit les logs suivants.
+            using (Socket debugger = Attach()) {
+                DebugLogs.Add("Jeu", "encore");
+                Assert.Equal("encore", ((DebugLogsItem)Receive(debugger)).Text);
+            }
             DebugLogs.InstanceMemoryPointer = null;
         }
 

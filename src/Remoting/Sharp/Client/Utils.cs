@@ -138,6 +138,9 @@ namespace Remoting.Client {
         }
 
         public static void ConnectTo(IPEndPoint ipEndPoint) {
+            // Une socket déjà connectée ne peut l'être à nouveau : on la ferme et on en prend une neuve.
+            socket.Close();
+            socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             socket.Connect(ipEndPoint);
         }
 
