@@ -45,8 +45,6 @@ namespace Remoting.Client {
                             itemQueue.Enqueue(item);
                             // On sérialise la file des messages non encore traités.
                             binaryFormatter.Serialize(memoryStream, itemQueue.ToArray());
-                            // On nétoye la file des messages.
-                            itemQueue.Clear();
                         }
                         // Sinon on envoie le message actuel.
                         else {
@@ -56,6 +54,8 @@ namespace Remoting.Client {
 
                         // On envoie le buffer binaire actuel au debugger.
                         Utils.Socket.BeginSend(memoryStream.GetBuffer(), 0, (Int32)memoryStream.Length, SocketFlags.None, null, null);
+                        // On nétoye la file des messages une fois l'envoi lancé, pour ne pas les perdre s'il échoue.
+                        itemQueue.Clear();
                     }
                     // Si la connexion est fermée, on spool dans la file.
                     else itemQueue.Enqueue(item);
