@@ -123,6 +123,9 @@ namespace Remoting.Client {
             multicastSocket.Close();
             multicastSocket = null;
 
+            // On ferme la connexion avec le debugger.
+            socket.Close();
+
             if (clientInfos != null) {
                 clientInfos = null;
             }
