@@ -72,8 +72,8 @@ namespace Remoting.Host {
         // On décrit l'objet demandé à partir de ses propriétés.
         static void SearchObject(String name) {
             DataBase.BeginClass(name);
-            foreach (KeyValuePair<String, Object> propertie in store) {
-                if (propertie.Key.StartsWith(name + ".")) DataBase.AddPropertie(propertie.Key.Substring(name.Length + 1), propertie.Value.GetType().Name);
+            foreach (KeyValuePair<String, Object> property in store) {
+                if (property.Key.StartsWith(name + ".")) DataBase.AddPropertie(property.Key.Substring(name.Length + 1), property.Value.GetType().Name);
             }
             DataBase.EndClass();
         }
